@@ -37,12 +37,13 @@ namespace Elretra.Pcmover.Contracts
             {
                 if (_mustCreateUri != value)
                 {
-                    // Reading Binding here builds it from the old URI before the URI is discarded,
-                    // so a binding derived from the URI survives a change to host or port.
+                    // Reading Binding and ContractType here builds them from the old URI before the
+                    // URI is discarded, so both survive a change to host or port.
                     if (value)
                     {
-                        // Force the binding to be created now
+                        // Force the binding and contract type to be created now
                         var x = Binding;
+                        var y = ContractType;
                     }
                     _mustCreateUri = value;
                 }

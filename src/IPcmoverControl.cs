@@ -1,0 +1,10 @@
+using System.ServiceModel;
+
+namespace Elretra.Pcmover.Contracts {
+    /// <summary>
+    /// The control contract; the service that hosts it implements it.
+    /// </summary>
+    [ServiceContract(Namespace = "http://elretra.example/services/contracts")]
+    public interface IPcmoverControl {
+    }
+}
