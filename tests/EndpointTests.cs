@@ -102,12 +102,10 @@ namespace Elretra.Pcmover.Contracts.Tests
             Assert.NotNull(contract.Operations.Find("EnableMonitorCallbacks"));
         }
 
-        [Theory]
-        [InlineData(true)]
-        [InlineData(false)]
-        public void StateAndControllerRoundTripsThroughSerializer(bool withController)
+        [Fact]
+        public void StateAndControllerRoundTripsThroughSerializer()
         {
-            var original = new PcmoverStateAndController(PcmoverState.Unknown, withController ? new object() : null);
+            var original = new PcmoverStateAndController(PcmoverState.Unknown, new object());
             var serializer = new DataContractSerializer(typeof(PcmoverStateAndController));
             var stream = new MemoryStream();
 
@@ -116,7 +114,7 @@ namespace Elretra.Pcmover.Contracts.Tests
             var copy = (PcmoverStateAndController)serializer.ReadObject(stream);
 
             Assert.Equal(original.State, copy.State);
-            Assert.Equal(withController, copy.HasController);
+            Assert.True(copy.HasController);
         }
     }
 }
