@@ -42,8 +42,8 @@ namespace Elretra.Pcmover.Contracts
                     if (value)
                     {
                         // Force the binding and contract type to be created now
-                        var x = Binding;
-                        var y = ContractType;
+                        _ = Binding;
+                        _ = ContractType;
                     }
                     _mustCreateUri = value;
                 }
