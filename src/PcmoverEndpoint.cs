@@ -120,7 +120,7 @@ namespace Elretra.Pcmover.Contracts
             // address is created.
             if (Binding is NetNamedPipeBinding)
             {
-                scheme = "net.pipe";
+                scheme = Uri.UriSchemeNetPipe;
             }
             else if (Binding is WSDualHttpBinding)
             {
